@@ -83,9 +83,9 @@ namespace EgCollector
             return 0;
         }
 
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
-            Execute("tmp.xml");
+            return Execute("tmp.xml");
         }
     }
 }
