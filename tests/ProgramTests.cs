@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -31,8 +30,7 @@ namespace EgCollector.Tests
             XElement root = XDocument.Load("tmp.xml").Root;
             string[] names = root.Elements().Select(e => e.Name.LocalName).ToArray();
             Assert.Equal("GATHERED_DATA", root.Name.LocalName);
-            Assert.Equal(new[] { "a", "b", "c" }, names.Take(2).OrderBy(n => n).Append(names.Last()));
-            Assert.Equal(3, names.Length);
+            Assert.Equal(new[] { "a", "b", "c" }, names.Take(2).OrderBy(n => n).Concat(names.Skip(2)));
         }
 
         [Fact]
