@@ -68,10 +68,11 @@ namespace EgCollector
                 writer.Flush();
                 writer.Close();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Any exception, such as a missing postbox folder or a malformed file, returns -1
-                // and may leave a partial file.
+                // Any exception, such as a missing postbox folder or a malformed file, is reported
+                // on standard error and returns -1; it may leave a partial file.
+                Console.Error.WriteLine(e.Message);
                 return -1;
             }
             finally

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using Xunit;
 
@@ -37,7 +39,12 @@ namespace EgCollector.Tests
         public void MissingPostboxOrMalformedFileReturnsMinusOne()
         {
             EnterTempDir();
-            Assert.Equal(-1, Program.Execute("tmp.xml"));
+            // Through Main: the status is handed on and the error reported.
+            StringWriter error = new StringWriter();
+            Console.SetError(error);
+            MethodInfo main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(-1, main.Invoke(null, new object[] { new string[0] }));
+            Assert.NotEqual("", error.ToString());
 
             Directory.CreateDirectory("postbox");
             File.WriteAllText("postbox/bad.egml", "<r><a></r>");
